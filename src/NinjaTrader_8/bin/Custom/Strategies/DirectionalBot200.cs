@@ -839,7 +839,6 @@ namespace NinjaTrader.NinjaScript.Strategies
 
 
                 var traingAllowed = true;
-                MaxDailyLoss = csvSigalRow.StopLoss;
                 
 
 
