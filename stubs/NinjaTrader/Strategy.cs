@@ -3,6 +3,7 @@
 // and prints to standard output as the Output window would.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 
@@ -14,8 +15,6 @@ namespace NinjaTrader.NinjaScript.Strategies
         private static readonly TimeSpan SessionStartTime = new TimeSpan(17, 0, 0);
 
         private readonly List<Order> workingOrders = new List<Order>();
-        private readonly List<double> highs = new List<double>();
-        private readonly List<double> lows = new List<double>();
         private int executionCount;
 
         public string Name { get; set; }
@@ -50,21 +49,20 @@ namespace NinjaTrader.NinjaScript.Strategies
             Time.Add(time);
             Open.Add(open);
             Close.Add(close);
-            highs.Add(high);
-            lows.Add(low);
             CurrentBar++;
 
-            foreach (Order order in workingOrders.ToArray())
+            // Market orders first, at the open; then limit orders that the bar reaches, at their price.
+            foreach (Order order in workingOrders.OrderBy(o => o.OrderType).ToArray())
             {
-                if (order.OrderType == OrderType.Market && order.SubmittedBar < CurrentBar)
+                if (order.OrderState != OrderState.Working || order.SubmittedBar == CurrentBar)
+                {
+                    continue;
+                }
+                if (order.OrderType == OrderType.Market)
                 {
                     Fill(order, open);
                 }
-            }
-            foreach (Order order in workingOrders.ToArray())
-            {
-                if (order.OrderType == OrderType.Limit && order.SubmittedBar < CurrentBar && order.OrderState == OrderState.Working
-                    && (order.IsBuy ? low <= order.LimitPrice : high >= order.LimitPrice))
+                else if (order.IsBuy ? low <= order.LimitPrice : high >= order.LimitPrice)
                 {
                     Fill(order, order.LimitPrice);
                 }
