@@ -175,9 +175,10 @@ public class DirectionalBot200Tests : IDisposable
     }
 
     // A loss of 162.5 stays open under the -500 setting; one of 512.5 is closed and blocks the session.
+    // From 17:00 the bars belong to the next day's session and signal, a short one.
     private DirectionalBot200 BlockedByDailyLoss()
     {
-        var strategy = Start(Signal, s => s.UseMaxDailyLossFromCsv = false);
+        var strategy = Start(Signal + "2026-12-15,-1,3,300\n", s => s.UseMaxDailyLossFromCsv = false);
         Feed(strategy, "2026-12-14 09:00", Warm(103.25, 100, 93, 92, 110, 110));
         return strategy;
     }
@@ -210,9 +211,9 @@ public class DirectionalBot200Tests : IDisposable
     public void ANewSessionResetsTheBlockTheRealizedLossAndTheReference()
     {
         var strategy = BlockedByDailyLoss();
-        Feed(strategy, "2026-12-14 17:00", Enumerable.Repeat(92.0, 31).Concat(new[] { 95.25, 95.5, 95.5 }).ToArray());
+        Feed(strategy, "2026-12-14 17:00", Enumerable.Repeat(92.0, 31).Concat(new[] { 88.75, 88.5, 88.5 }).ToArray());
 
-        Assert.Contains("Fill long1 Buy 1 @ 95.25", Output);
-        Assert.Equal(MarketPosition.Long, strategy.Position.MarketPosition);
+        Assert.Contains("Fill short1 SellShort 1 @ 88.75", Output);
+        Assert.Equal(MarketPosition.Short, strategy.Position.MarketPosition);
     }
 }

@@ -657,6 +657,10 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                 bool foundCsvSignal;
                 DateTime barDate = Time[0].Date;
+                if (Time[0].TimeOfDay >= MarketOpenTime)
+                {
+                    barDate = barDate.AddDays(1);
+                }
 
 
                 lock (csvLock)
@@ -728,10 +732,6 @@ namespace NinjaTrader.NinjaScript.Strategies
 
 
 
-                if (Time[0].TimeOfDay >= MarketOpenTime)
-                {
-                    barDate = barDate.AddDays(1);
-                }
 
 
                 // --- Automatic first-bar-of-window logic ---
