@@ -153,15 +153,16 @@ public class DirectionalBot200Tests : IDisposable
     [Fact]
     public void AnEntryFillPlacesAProfitTargetThatFillsAtItsPrice()
     {
-        var strategy = Start(Signal, s =>
+        var strategy = Start("2026-12-14,2,3,300\n", s =>
         {
+            s.EnableLongQuantityPerTrade = false;
             s.EnableProfitTarget = true;
             s.PrtofitTargetPrice = 100;
         });
         Feed(strategy, "2026-12-14 09:00", Warm(103.25, 104, 105.5));
 
-        Assert.Contains("Fill LongTarget Sell 1 @ 105.25", Output);
-        Assert.Equal(100, strategy.SystemPerformance.AllTrades.Single().ProfitCurrency);
+        Assert.Contains("Fill LongTarget Sell 2 @ 105.25", Output);
+        Assert.Equal(200, strategy.SystemPerformance.AllTrades.Single().ProfitCurrency);
     }
 
     [Fact]

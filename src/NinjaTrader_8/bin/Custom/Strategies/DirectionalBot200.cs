@@ -240,7 +240,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                     if (EnableProfitTarget == true)
 
-                        targetOrder = SubmitOrderUnmanaged(0, OrderAction.Sell, OrderType.Limit, 1, targetPrice, 0, Oco, LongTarget);
+                        targetOrder = SubmitOrderUnmanaged(0, OrderAction.Sell, OrderType.Limit, filled, targetPrice, 0, Oco, LongTarget);
                     enterLongOrder = null;
 
                 }
@@ -252,7 +252,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                     if (EnableProfitTarget == true)
 
-                        targetOrder = SubmitOrderUnmanaged(0, OrderAction.BuyToCover, OrderType.Limit, 1, targetPrice, 0, Oco, shortTarget);
+                        targetOrder = SubmitOrderUnmanaged(0, OrderAction.BuyToCover, OrderType.Limit, filled, targetPrice, 0, Oco, shortTarget);
                     enterShortOrder = null;
 
                 }
