@@ -195,6 +195,18 @@ public class DirectionalBot200Tests : IDisposable
     }
 
     [Fact]
+    public void ARealizedLossPastTheLimitBlocksTheSessionWhileFlat()
+    {
+        var strategy = Start(Signal);
+        Feed(strategy, "2026-12-14 15:05", Warm(103.25).Concat(Enumerable.Repeat(100.0, 16)).ToArray());
+        strategy.AddBar(DateTime.Parse("2026-12-14 15:32", CultureInfo.InvariantCulture), 92, 92.25, 91.75, 92);
+        Feed(strategy, "2026-12-14 15:33", Enumerable.Repeat(92.0, 13).Concat(new[] { 95.25, 95.5 }).ToArray());
+
+        Assert.Contains(" 15:32:00 Fill CloseExitLong Sell 1 @ 92", Output);
+        Assert.Equal(2, Count(" Fill "));
+    }
+
+    [Fact]
     public void TheSignalsStopLossLimitsTheRealizedPlusUnrealizedLoss()
     {
         var strategy = Start(Signal, s =>

@@ -674,7 +674,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
 
                 // --- Daily Loss Cutoff ---
-                if (!tradingBlocked && Position.MarketPosition != MarketPosition.Flat && useDailyLoss)
+                if (!tradingBlocked && useDailyLoss)
                 {
                     // Calculate cumulative P&L for the session
                     double unrealizedPNL = Position.MarketPosition == MarketPosition.Flat ? 0 : Position.GetUnrealizedProfitLoss(PerformanceUnit.Currency, Close[0]);
