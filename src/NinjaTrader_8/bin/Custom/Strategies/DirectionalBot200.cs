@@ -46,7 +46,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         string shortTarget = "shortTarget";
         private int numberOfStopLossTicks;
 
-        private CsvSignal csvSigalRow;
+        private CsvSignal csvSignalRow;
 
 
         [NinjaScriptProperty]
@@ -650,7 +650,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                     Print($"{Time[0]} {Instrument.FullName} New session started: {sessionStart}");
 
-                    csvSigalRow = null;
+                    csvSignalRow = null;
 
                 }
 
@@ -666,7 +666,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 lock (csvLock)
                 {
 
-                    foundCsvSignal = csvSignals.TryGetValue(barDate, out csvSigalRow);
+                    foundCsvSignal = csvSignals.TryGetValue(barDate, out csvSignalRow);
 
 
                 }
@@ -685,10 +685,10 @@ namespace NinjaTrader.NinjaScript.Strategies
                     if (UseMaxDailyLossFromCsv & foundCsvSignal)
                     {
 
-                        if (csvSigalRow.StopLoss != 0)
+                        if (csvSignalRow.StopLoss != 0)
                         {
 
-                            MaxDailyLoss = csvSigalRow.StopLoss;
+                            MaxDailyLoss = csvSignalRow.StopLoss;
 
                             if (MaxDailyLoss > 0)
                             {
@@ -769,9 +769,9 @@ namespace NinjaTrader.NinjaScript.Strategies
                     if (useBiosPointsFromCSV & foundCsvSignal)
                     {
 
-                        if (csvSigalRow.StopLoss != 0)
+                        if (csvSignalRow.StopLoss != 0)
                         {
-                            LongDirectionPoints = csvSigalRow.BiosPoints;
+                            LongDirectionPoints = csvSignalRow.BiosPoints;
                         }
 
 
@@ -810,18 +810,18 @@ namespace NinjaTrader.NinjaScript.Strategies
                     if (useBiosPointsFromCSV & foundCsvSignal)
                     {
 
-                        if (csvSigalRow.StopLoss != 0)
+                        if (csvSignalRow.StopLoss != 0)
                         {
-                            ShortDirectionPoints = csvSigalRow.BiosPoints;
+                            ShortDirectionPoints = csvSignalRow.BiosPoints;
                         }
 
 
                     }
 
 
-                    double shortPricePlusPoints = FirstBarOpenPrice - ShortDirectionPoints;
+                    double shortPriceMinusPoints = FirstBarOpenPrice - ShortDirectionPoints;
 
-                    if (Close[0] < shortPricePlusPoints)
+                    if (Close[0] < shortPriceMinusPoints)
                     {
                         bearish = true;
                     }
@@ -829,16 +829,16 @@ namespace NinjaTrader.NinjaScript.Strategies
                 else
                 {
 
-                    double shortPricePlusPoints = FirstBarOpenPrice - 0;
+                    double shortPriceMinusPoints = FirstBarOpenPrice - 0;
 
-                    if (Close[0] < shortPricePlusPoints)
+                    if (Close[0] < shortPriceMinusPoints)
                     {
                         bearish = true;
                     }
                 }
 
 
-                var traingAllowed = true;
+                var tradingAllowed = true;
                 
 
 
@@ -846,10 +846,10 @@ namespace NinjaTrader.NinjaScript.Strategies
                 if (foundCsvSignal && Position.MarketPosition == MarketPosition.Flat)
                 {
                 
-                    Print($"time 1 {Time[0]} {Instrument.FullName} barDate {barDate}  Position.MarketPosition {Position.MarketPosition} csvSingalRow.qty {csvSigalRow.qty} csvSingalRow.StopLoss {csvSigalRow.StopLoss}  {csvSigalRow.BiosPoints}  ");
+                    Print($"time 1 {Time[0]} {Instrument.FullName} barDate {barDate}  Position.MarketPosition {Position.MarketPosition} csvSingalRow.qty {csvSignalRow.qty} csvSingalRow.StopLoss {csvSignalRow.StopLoss}  {csvSignalRow.BiosPoints}  ");
 
-                    EnterLong(bullish,traingAllowed, csvSigalRow.qty);
-                    EnterShort(bearish,traingAllowed, csvSigalRow.qty);
+                    EnterLong(bullish,tradingAllowed, csvSignalRow.qty);
+                    EnterShort(bearish,tradingAllowed, csvSignalRow.qty);
 
                 
                 }
