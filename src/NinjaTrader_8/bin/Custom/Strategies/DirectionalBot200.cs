@@ -554,11 +554,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
 
                     Print(Time[0] + " " + Instrument.FullName + " 3" + " EnterLong");
-                    int quantity = 0;
-
-
-
-                    quantity = Math.Abs(EnableLongQuantityPerTrade ? LongQuantityPerTrade : Qty);
+                    int quantity = Math.Abs(EnableLongQuantityPerTrade ? LongQuantityPerTrade : Qty);
 
                     if (Qty == 99)
                     {
@@ -596,8 +592,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 {
 
                     Print(Time[0] + " " + Instrument.FullName + " EnterShort");
-                    int quantity = 0;
-                    quantity = Math.Abs(EnableShortQuantityPerTrade ? ShortQuantityPerTrade : Qty);
+                    int quantity = Math.Abs(EnableShortQuantityPerTrade ? ShortQuantityPerTrade : Qty);
                     if (Qty == 99)
                     {
                         enterShortOrder = SubmitOrderUnmanaged(0, OrderAction.SellShort, OrderType.Market, ShortQuantityPerTrade, 0, 0, "", entryShortSignalName);
@@ -724,10 +719,10 @@ namespace NinjaTrader.NinjaScript.Strategies
 
 
 
-                // 2. Close position at end of window if needed
+                // Close position at end of window if needed
                 if (!IsInActiveWindow() && Position.MarketPosition != MarketPosition.Flat )
                 {
-                    CloseAllPositions();  // Your function to close open positions
+                    CloseAllPositions();
                 }
 
 
@@ -757,7 +752,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
 
 
-                // --- Your original trading logic below ---
+                // --- Entry logic ---
                 bool bullish = false;
 
                 bool bearish = false;
@@ -792,9 +787,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 else
                 {
 
-                    double longPricePlusPoints = FirstBarOpenPrice + 0;
-
-                    if (Close[0] > longPricePlusPoints)
+                    if (Close[0] > FirstBarOpenPrice)
                     {
 
                         bullish = true;
@@ -829,9 +822,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 else
                 {
 
-                    double shortPriceMinusPoints = FirstBarOpenPrice - 0;
-
-                    if (Close[0] < shortPriceMinusPoints)
+                    if (Close[0] < FirstBarOpenPrice)
                     {
                         bearish = true;
                     }
